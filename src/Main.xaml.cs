@@ -8,7 +8,7 @@ using System.ComponentModel;
 using LanleTra.Extensions;
 using LanleTra.Utility;
 using SharpCompress.Common;
-using SharpCompress.Archive;
+using SharpCompress.Archives;
 
 namespace LanleTra
 {
@@ -122,12 +122,12 @@ namespace LanleTra
                 {
                     if (Entry.IsDirectory == false)
                     {
-                        if (!IsInsideDirectory(InstallDirectory, Entry.FilePath))
+                        if (!IsInsideDirectory(InstallDirectory, Entry.Key))
                         {
                             continue;
                         }
-                        CurrentFileName = Path.GetFileName(Entry.FilePath);
-                        Entry.WriteToDirectory(Directory.GetCurrentDirectory(), ExtractOptions.Overwrite | ExtractOptions.ExtractFullPath);
+                        CurrentFileName = Path.GetFileName(Entry.Key);
+                        Entry.WriteToDirectory(Directory.GetCurrentDirectory(), new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
                         Entries += 1;
                         int percent = (int)(((double)Entries / TotalEntries) * 100);
                         (sender as BackgroundWorker).ReportProgress(percent);

@@ -157,6 +157,11 @@ namespace LanleTra
 
         private void InstallerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                System.Windows.MessageBox.Show(string.Format("Unfortunately, LanleTra has stopped working.\n\n{0}", e.Error.StackTrace), "LanleTra Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                Environment.Exit(0);
+            }
             // Show that things are 100%
             InstallProgress.Value = 100;
             TaskPercent.Text = "100%";

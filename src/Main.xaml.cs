@@ -102,6 +102,12 @@ namespace LanleTra
 
         private void DownloadCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            (sender as WebClient).Dispose();
+            if (e.Error != null)
+            {
+                System.Windows.MessageBox.Show(string.Format("Unfortunately, LanleTra has stopped working.\n\n{0}", e.Error.StackTrace), "LanleTra Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                Environment.Exit(0);
+            }
             BackgroundWorker Installer = new BackgroundWorker();
             Installer.WorkerSupportsCancellation = true;
             Installer.WorkerReportsProgress = true;

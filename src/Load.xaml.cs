@@ -20,8 +20,8 @@ namespace LanleTra
         public int Step;
         public BackgroundWorker Worker;
         public bool Working;
-        public int ClientVersion = new int();
-        public int ServerVersion = new int();
+        public int ClientVersion;
+        public int ServerVersion;
 
         public Load()
         {

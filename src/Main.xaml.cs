@@ -19,9 +19,9 @@ namespace LanleTra
 
     public partial class Main : Window
     {
-        public int ClientVersion = new int();
-        public int NeededVersion = new int();
-        public int ServerVersion = new int();
+        public int ClientVersion;
+        public int NeededVersion;
+        public int ServerVersion;
         public string CurrentPatchName; // Current Patch TRX name
         public string CurrentPatchPath; // Current Patch TRX Download Path
         public string CurrentFileName; // Current File Name

@@ -119,12 +119,12 @@ namespace LanleTra
 
         private void InstallerWork(object sender, DoWorkEventArgs e)
         {
-            using (IArchive SharpZip = ArchiveFactory.Open(CurrentPatchPath))
+            using (IArchive Archive = ArchiveFactory.Open(CurrentPatchPath))
             {
                 int Entries = 0; // Current Entry
-                int TotalEntries = SharpZip.Entries.Count(); // Total amount of Entries
+                int TotalEntries = Archive.Entries.Count(); // Total amount of Entries
                 string InstallDirectory = Directory.GetCurrentDirectory();
-                foreach (var Entry in SharpZip.Entries)
+                foreach (var Entry in Archive.Entries)
                 {
                     if (Entry.IsDirectory == false)
                     {
